@@ -38,8 +38,9 @@ public static class MauiProgram
         builder.Services.AddHttpClient("SaccoApiClient", client =>
         {
             // The trailing slash matters: relative request paths are appended after "api/" instead
-            // of replacing its last segment.
-            client.BaseAddress = new Uri("https://api.mobilebank.example/api/");
+            // of replacing its last segment. SACCO_API_URL points the app at another server, such as
+            // the stand-in on this machine.
+            client.BaseAddress = new Uri(Environment.GetEnvironmentVariable("SACCO_API_URL") ?? "https://api.mobilebank.example/api/");
         });
 
         // Services

@@ -20,12 +20,12 @@ namespace SaccoMobileApp.Services
 
         // ---------------- Request Builders ----------------
 
-        public async Task<HttpResponseMessage> GetAsync(string path, bool includeAuth = true)
+        public async Task<HttpResponseMessage> GetAsync(string path, bool requiresAuth = true)
         {
             // The request is disposed when the method returns; the response is returned undisposed
             // and belongs to the caller.
             using var request = new HttpRequestMessage(HttpMethod.Get, path);
-            await ApplyHeadersToRequest(request, includeAuth);
+            await ApplyHeadersToRequest(request, requiresAuth);
             try
             {
                 return await _http.SendAsync(request);
@@ -36,7 +36,7 @@ namespace SaccoMobileApp.Services
             }
         }
 
-        public async Task<HttpResponseMessage> PostAsync<T>(string path, T body, bool includeAuth = true)
+        public async Task<HttpResponseMessage> PostAsync<T>(string path, T body, bool requiresAuth = true)
         {
             using var request = new HttpRequestMessage(HttpMethod.Post, path);
 
@@ -46,7 +46,7 @@ namespace SaccoMobileApp.Services
 
             // Headers are added after the content is built; they go on the request headers, not
             // the content headers.
-            await ApplyHeadersToRequest(request, includeAuth);
+            await ApplyHeadersToRequest(request, requiresAuth);
             try
             {
                 return await _http.SendAsync(request);

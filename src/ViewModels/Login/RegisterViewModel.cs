@@ -1,6 +1,5 @@
 using SaccoMobileApp.Models;
 using SaccoMobileApp.Helpers;
-using SaccoMobileApp.IServices;
 using SaccoMobileApp.Services;
 using System.Text.Json;
 using System.Windows.Input;
@@ -97,7 +96,7 @@ public class RegisterViewModel : BaseViewModel
 
             // Registration runs before sign-in, so no bearer token is attached; the tenant header
             // is still added if one is stored.
-            var response = await _apiClient.PostAsync("Auth/register/member", request, includeAuth: false);
+            var response = await _apiClient.PostAsync("Auth/register/member", request, requiresAuth: false);
 
             if (!response.IsSuccessStatusCode)
             {

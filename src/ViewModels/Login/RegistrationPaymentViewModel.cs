@@ -74,7 +74,7 @@ public class RegistrationPaymentViewModel : BaseViewModel
             };
 
             // ✅ public endpoint
-            var response = await _apiClient.PostAsync("payments/mpesa/register", request, includeAuth: false);
+            var response = await _apiClient.PostAsync("payments/mpesa/register", request, requiresAuth: false);
 
             // The body is read once as text so it can be parsed, or shown raw if parsing fails.
             string content = await response.Content.ReadAsStringAsync();
@@ -124,7 +124,7 @@ public class RegistrationPaymentViewModel : BaseViewModel
 
     public async Task GoToLoginAsync()
     {
-        await Shell.Current.GoToAsync("//CompanyProfilePage");
+        await Shell.Current.GoToAsync("//CompanyProfile");
     }
 
     private static string NormalizeKenyanPhone(string raw)

@@ -668,7 +668,9 @@ namespace SaccoMobileApp.ViewModels.Member
                     NewGuarantors.Clear();
                     HasNewGuarantors = false;
 
-                    // Reload the page to show the new guarantors in the "Existing" list
+                    // Reload the page to show the new guarantors in the "Existing" list; the busy flag is
+                    // released first, since LoadLoanDetails skips its load while it is set.
+                    SetBusy(false);
                     await LoadLoanDetails();
                 }
                 else

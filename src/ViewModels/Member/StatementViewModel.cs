@@ -93,7 +93,7 @@ namespace SaccoMobileApp.ViewModels.Member
                 // selection, but it still clears ErrorMessage.
                 if (ContributionAccounts.Any()) return;
 
-                var accountsResponse = await _apiClient.GetAsync("member-app/contribution-accounts", suppressUnauthorizedRedirect: true);
+                var accountsResponse = await _apiClient.GetAsync("member-app/contribution-accounts");
                 if (!accountsResponse.IsSuccessStatusCode)
                 {
                     SetError($"Failed to load accounts: {accountsResponse.StatusCode}");
@@ -153,7 +153,7 @@ namespace SaccoMobileApp.ViewModels.Member
                 // The account code is escaped because it comes from server data and is placed in
                 // the query string.
                 var endpoint = $"member-app/contributions/statement?from={fromDateStr}&to={toDateStr}&accountCode={Uri.EscapeDataString(SelectedAccount.Code)}";
-                var response = await _apiClient.GetAsync(endpoint, suppressUnauthorizedRedirect: true);
+                var response = await _apiClient.GetAsync(endpoint);
 
                 if (!response.IsSuccessStatusCode)
                 {

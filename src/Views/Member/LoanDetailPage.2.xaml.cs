@@ -9,6 +9,9 @@ using SaccoMobileApp.Helpers;
 
 public partial class LoanDetailPage : global::Microsoft.Maui.Controls.ContentPage
 {
+	private ScrollView MainScroll;
+	private Label RepaymentSection;
+
 	/// <summary>
 	/// Declares that MainScroll and RepaymentSection are assigned here, so nullable analysis treats
 	/// them as non-null afterwards.
@@ -120,7 +123,7 @@ public partial class LoanDetailPage : global::Microsoft.Maui.Controls.ContentPag
 		content.Children.Add(repaymentSection);
 
 		var repaymentFrame = new Frame { Padding = new Thickness(10), CornerRadius = 8f };
-		repaymentFrame.SetAppThemeColor(Frame.BorderColorProperty, Colors.LightGray, Colors.DarkGray);
+		repaymentFrame.SetAppThemeColor(Microsoft.Maui.Controls.Frame.BorderColorProperty, Colors.LightGray, Colors.DarkGray);
 		repaymentFrame.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsRepaymentAvailable"));
 
 		var repaymentLayout = new VerticalStackLayout { Spacing = 8 };
@@ -187,19 +190,7 @@ public partial class LoanDetailPage : global::Microsoft.Maui.Controls.ContentPag
 
 		var statementList = new CollectionView { EmptyView = "No statement lines found for this loan." };
 		statementList.SetBinding(ItemsView.ItemsSourceProperty, new Binding("LoanStatementLines"));
-		statementList.ItemTemplate = new DataTemplate(() =>
-		{
-			var row = new Grid { ColumnDefinitions = CreateStatementColumns(), Padding = new Thickness(5, 4) };
-
-			var descriptionLabel = new Label { FontSize = 12, LineBreakMode = LineBreakMode.TailTruncation };
-			descriptionLabel.SetBinding(Label.TextProperty, new Binding("Description"));
-			AddToGrid(row, descriptionLabel, 0, 0);
-
-			AddToGrid(row, CreateAmountLabel("DebitAmount"), 1, 0);
-			AddToGrid(row, CreateAmountLabel("CreditAmount"), 2, 0);
-			AddToGrid(row, CreateAmountLabel("Balance"), 3, 0);
-			return row;
-		});
+		statementList.ItemTemplate = new DataTemplate(LoadDataTemplate);
 		content.Children.Add(statementList);
 
 		content.Children.Add(CreateSeparator());
@@ -209,25 +200,7 @@ public partial class LoanDetailPage : global::Microsoft.Maui.Controls.ContentPag
 
 		var guarantorList = new CollectionView { EmptyView = "No guarantors have been added yet." };
 		guarantorList.SetBinding(ItemsView.ItemsSourceProperty, new Binding("ExistingGuarantors"));
-		guarantorList.ItemTemplate = new DataTemplate(() =>
-		{
-			var row = new Grid { ColumnDefinitions = CreateStatementColumns(), Padding = new Thickness(5, 5) };
-
-			var nameLabel = new Label { FontSize = 12 };
-			nameLabel.SetBinding(Label.TextProperty, new Binding("GuarantorName"));
-			AddToGrid(row, nameLabel, 0, 0);
-
-			AddToGrid(row, CreateAmountLabel("GuaranteedAmount"), 1, 0);
-
-			var accountLabel = new Label { FontSize = 12 };
-			accountLabel.SetBinding(Label.TextProperty, new Binding("GuarantorAccount"));
-			AddToGrid(row, accountLabel, 2, 0);
-
-			var dateLabel = new Label { HorizontalTextAlignment = TextAlignment.End, FontSize = 10 };
-			dateLabel.SetBinding(Label.TextProperty, new Binding("GuaranteedDate", stringFormat: "{0:dd/MM/yyyy}"));
-			AddToGrid(row, dateLabel, 3, 0);
-			return row;
-		});
+		guarantorList.ItemTemplate = CreateGuarantorTemplate();
 		content.Children.Add(guarantorList);
 
 		content.Children.Add(CreateSeparator());
@@ -296,25 +269,7 @@ public partial class LoanDetailPage : global::Microsoft.Maui.Controls.ContentPag
 
 		var newGuarantorList = new CollectionView { Margin = new Thickness(5) };
 		newGuarantorList.SetBinding(ItemsView.ItemsSourceProperty, new Binding("NewGuarantors"));
-		newGuarantorList.ItemTemplate = new DataTemplate(() =>
-		{
-			var row = new Grid
-			{
-				ColumnDefinitions = new ColumnDefinitionCollection(
-					new ColumnDefinition(GridLength.Star),
-					new ColumnDefinition(GridLength.Auto)),
-				ColumnSpacing = 10
-			};
-
-			var phoneLabel = new Label();
-			phoneLabel.SetBinding(Label.TextProperty, new Binding("GuarantorPhone"));
-			AddToGrid(row, phoneLabel, 0, 0);
-
-			var amountLabel = new Label();
-			amountLabel.SetBinding(Label.TextProperty, new Binding("Amount", stringFormat: "{0:N2}"));
-			AddToGrid(row, amountLabel, 1, 0);
-			return row;
-		});
+		newGuarantorList.ItemTemplate = CreateGuarantorItemTemplate();
 		addGuarantorLayout.Children.Add(newGuarantorList);
 
 		var submitButton = new Button { Text = "Submit All Guarantors" };
@@ -348,22 +303,6 @@ public partial class LoanDetailPage : global::Microsoft.Maui.Controls.ContentPag
 			new ColumnDefinition(new GridLength(0.8, GridUnitType.Star)),
 			new ColumnDefinition(new GridLength(0.8, GridUnitType.Star)),
 			new ColumnDefinition(GridLength.Star));
-	}
-
-	/// <summary>
-	/// The -10 left margin lets the amount borrow width from the column to its left. N2 renders
-	/// 1234.5 as "1,234.50" in the current culture.
-	/// </summary>
-	private static Label CreateAmountLabel(string path)
-	{
-		var label = new Label
-		{
-			HorizontalTextAlignment = TextAlignment.End,
-			FontSize = 12,
-			Margin = new Thickness(-10, 0, 0, 0)
-		};
-		label.SetBinding(Label.TextProperty, new Binding(path, stringFormat: "{0:N2}"));
-		return label;
 	}
 
 	private static void AddToGrid(Grid grid, View view, int column, int row)

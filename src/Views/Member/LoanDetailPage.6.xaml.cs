@@ -6,11 +6,6 @@ namespace SaccoMobileApp.Views.Member;
 
 public partial class LoanDetailPage : ContentPage
 {
-	public LoanDetailPage()
-	{
-		InitializeComponent();
-	}
-
 	private DataTemplate CreateGuarantorTemplate()
 	{
 		// The factory runs once per guarantor, so each card gets its own controls bound to that
@@ -23,7 +18,7 @@ public partial class LoanDetailPage : ContentPage
 				Margin = new Thickness(0, 5),
 				CornerRadius = 8
 			};
-			frame.SetAppThemeColor(Frame.BorderColorProperty, Colors.LightGray, Colors.DarkGray);
+			frame.SetAppThemeColor(Microsoft.Maui.Controls.Frame.BorderColorProperty, Colors.LightGray, Colors.DarkGray);
 
 			var stack = new VerticalStackLayout
 			{

@@ -35,7 +35,7 @@ public partial class LoanDetailPage : ContentPage
                 Content = label
             };
             // Light gray in the light theme, dark gray in dark, updating when the theme changes.
-            card.SetAppThemeColor(Frame.BorderColorProperty, Colors.LightGray, Colors.DarkGray);
+            card.SetAppThemeColor(Microsoft.Maui.Controls.Frame.BorderColorProperty, Colors.LightGray, Colors.DarkGray);
 
             return card;
         });
