@@ -149,7 +149,7 @@ public class OtpViewModel : System.ComponentModel.INotifyPropertyChanged
             await _secureStorage.SaveCompanyIdAsync(companyId);
             
             // Unified: always navigate to same dashboard for members
-            await Shell.Current.GoToAsync("//MemberDashboard");
+            await Shell.Current.GoToAsync("//DashboardPage");
         }
         catch (Exception ex)
         {

@@ -90,6 +90,7 @@ public class LoanTopUpViewModel : BaseViewModel
         {
             if (SetProperty(ref _loanType, value))
             {
+                OnPropertyChanged(nameof(LoanTopUpTitle));
                 TryLoadEligibilityAsync();
             }
         }

@@ -242,6 +242,8 @@ namespace SaccoMobileApp.ViewModels.Member
                     // Clears any picked but unsaved photo, because the view now shows the server's
                     // photo.
                     _newPhotoBase64 = null;
+                    // The setters above switch edit mode on; a load leaves the page in view mode.
+                    IsEditing = false;
                     ((Command)SaveProfileCommand).ChangeCanExecute();
                 }
             }

@@ -30,10 +30,15 @@ namespace SaccoMobileApp.ViewModels.Member
             _apiClient = apiClient;
             StatementEntries = new ObservableCollection<StatementEntry>();
             ContributionAccounts = new ObservableCollection<ContributionAccountDto>();
-            // The command's CanExecute reads IsBusy, but nothing here raises CanExecuteChanged.
-            // The IsBusy guard inside LoadStatementAsync is therefore what prevents overlapping
-            // loads.
+            // The command's CanExecute reads IsBusy, so SetBusy below re-queries it; the IsBusy
+            // guard inside LoadStatementAsync still prevents overlapping loads.
             LoadStatementCommand = new Command(async () => await LoadStatementAsync(), () => !IsBusy);
+        }
+
+        public override void SetBusy(bool busy)
+        {
+            base.SetBusy(busy);
+            (LoadStatementCommand as Command)?.ChangeCanExecute();
         }
 
         public ObservableCollection<StatementEntry> StatementEntries { get; }

@@ -164,7 +164,7 @@ public partial class LoanDetailPage : global::Microsoft.Maui.Controls.ContentPag
 			HorizontalOptions = LayoutOptions.Center
 		};
 		paymentSuccessLabel.SetBinding(Label.TextProperty, new Binding("PaymentSuccessMessage"));
-		paymentSuccessLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsRepaymentAvailable", converter: inverseBoolConverter));
+		paymentSuccessLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("PaymentSuccessMessage", converter: stringToBoolConverter));
 		content.Children.Add(paymentSuccessLabel);
 
 		content.Children.Add(CreateSeparator());
