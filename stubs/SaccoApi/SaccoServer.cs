@@ -12,9 +12,6 @@ namespace SaccoApi;
 
 public static class SaccoServer
 {
-    // The clock for code expiry; a test may swap it.
-    public static TimeProvider Time { get; set; } = TimeProvider.System;
-
     private const string NotActivated = "Your account is not activated yet. Activate it with your member number and ID number first.";
 
     public static WebApplication Build(string[] args)

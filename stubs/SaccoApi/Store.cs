@@ -71,7 +71,7 @@ public sealed class Store
         var phone = Phone9(member.Phone);
         _codes.RemoveAll(c => c.Sacco == sacco.Id && c.Phone == phone && c.Purpose == purpose);
         var code = RandomNumberGenerator.GetInt32(1_000_000).ToString("D6");
-        _codes.Add(new OneTimeCode(sacco.Id, phone, purpose, code, SaccoServer.Time.GetUtcNow().AddMinutes(5)));
+        _codes.Add(new OneTimeCode(sacco.Id, phone, purpose, code, DateTimeOffset.UtcNow.AddMinutes(5)));
         SmsOutbox.Send(member.Phone, $"<#> Your {sacco.Name} code is {code}");
     }
 
@@ -80,7 +80,7 @@ public sealed class Store
     {
         var code = _codes.FirstOrDefault(c => c.Sacco == sacco.Id && c.Phone == Phone9(phone) && c.Purpose == purpose);
         if (code == null) return false;
-        var expired = code.Expires <= SaccoServer.Time.GetUtcNow();
+        var expired = code.Expires <= DateTimeOffset.UtcNow;
         var right = !expired && code.Value == value?.Trim();
         if (right || expired || ++code.Tries >= 5) _codes.Remove(code);
         return right;
