@@ -61,7 +61,7 @@ public class BrandService : System.ComponentModel.INotifyPropertyChanged
         try
         {
             // Call the public company profile endpoint with companyId header
-            var response = await _apiClient.GetPublicWithCompanyAsync("company/profile", companyId);
+            using var response = await _apiClient.GetPublicWithCompanyAsync("company/profile", companyId);
             if (response.IsSuccessStatusCode)
             {
                 var body = await response.ReadJsonAsync<ApiResponse<CompanyProfileDto>>();

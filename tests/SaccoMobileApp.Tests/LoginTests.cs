@@ -93,6 +93,13 @@ public class LoginTests(AppFixture app)
         await Tap("button \"Activate\"");
         app.Phone.Find("Your new PINs do not match.");
 
+        // The login keypad takes four digits, so a longer PIN is refused too.
+        await Type("New PIN", "56789");
+        await Type("Confirm New PIN", "56789");
+        await Tap("button \"Activate\"");
+        app.Phone.Find("Your PIN must be 4 digits.");
+
+        await Type("New PIN", "5678");
         await Type("Confirm New PIN", "5678");
         await Tap("button \"Activate\"");
         app.Phone.Find("Account activated successfully!");
@@ -113,6 +120,10 @@ public class LoginTests(AppFixture app)
 
         Assert.IsType<PinResetStep2Page>(app.Phone.CurrentPage);
         await Type("Verification Code", app.LastCode("0755000444"));
+        await Type("New PIN", "55555");
+        await Type("Confirm New PIN", "55555");
+        await Tap("button \"Reset PIN\"");
+        app.Phone.Find("Your PIN must be 4 digits.");
         await Type("New PIN", "5555");
         await Type("Confirm New PIN", "5555");
         await Tap("button \"Reset PIN\"");

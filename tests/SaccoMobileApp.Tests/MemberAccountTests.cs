@@ -1,4 +1,9 @@
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.Controls;
+using SaccoApi;
+using SaccoMobileApp.ViewModels.Member;
 using SaccoMobileApp.Services;
 using SaccoMobileApp.Views.Company;
 using SaccoMobileApp.Views.Member;
@@ -68,6 +73,13 @@ public class MemberAccountTests(AppFixture app)
         app.Phone.Find("picker \"Select account\": Savings  [0 Savings, 1 Share Capital]");
         app.Phone.Find("entry \"Phone number\": 0712345678");
         await Type("Amount", "500");
+
+        // A plus number of the wrong length is the app's to refuse, before any request.
+        await Type("Phone number", "+25471234");
+        await Tap("button \"Pay\"");
+        app.Phone.Find("Enter a valid Safaricom M-Pesa number.");
+
+        await Type("Phone number", "0712345678");
         Assert.Null(await Tap("button \"Pay\""));
 
         app.Phone.Find("Success. Request accepted for processing");
@@ -104,8 +116,18 @@ public class MemberAccountTests(AppFixture app)
         await After("Email", "type", "jane.w@example.org");
         await After("Date of Birth", "date", "1990-05-20");
         await After("Gender", "pick", "2");
+        // Meanwhile her other phone sends a photo: the reload after the save shows it.
+        using (var http = new HttpClient())
+        {
+            http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer",
+                app.Phone.Run(() => MauiProgram.Services.GetRequiredService<SecureStorageService>().GetTokenAsync().Result));
+            (await http.PostAsJsonAsync(SaccoServer.ApiBase(app.Server) + "member-app/profile/update",
+                new { IdNo = "23456789", PhotoBase64 = "AAAA" })).EnsureSuccessStatusCode();
+        }
         await Tap("button \"Save Profile\"");
+        await app.Phone.Do("wait 1");
         app.Phone.Find("Profile updated.");
+        Assert.IsType<StreamImageSource>(app.Phone.Run(() => ((MyProfileViewModel)app.Phone.CurrentPage!.BindingContext).PhotoSource));
 
         await app.Phone.Do("go //DashboardPage");
         await app.Phone.Do("go //MyProfilePage");

@@ -97,10 +97,10 @@ namespace SaccoMobileApp.ViewModels.Login
                 ErrorMessage = "Your new PINs do not match.";
                 return;
             }
-            // Only a minimum length applies: "123" fails, while "1234" and "123456" both pass.
-            if (string.IsNullOrWhiteSpace(NewPin) || NewPin.Length < 4)
+            // Exactly four, as the login keypad takes: "123" and "123456" fail, "1234" passes.
+            if (string.IsNullOrWhiteSpace(NewPin) || NewPin.Length != 4)
             {
-                ErrorMessage = "Your PIN must be at least 4 digits.";
+                ErrorMessage = "Your PIN must be 4 digits.";
                 return;
             }
 

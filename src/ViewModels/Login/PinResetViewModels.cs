@@ -161,11 +161,12 @@ public class PinResetStep2ViewModel : System.ComponentModel.INotifyPropertyChang
             return;
         }
 
-        // Length counts characters: "1234" passes and "123" fails. Four spaces fail through
-        // IsNullOrWhiteSpace. OtpCode is sent without any check here.
-        if (string.IsNullOrWhiteSpace(NewPin) || NewPin.Length < 4)
+        // Length counts characters and must be the login keypad's four: "1234" passes, "123" and
+        // "12345" fail. Four spaces fail through IsNullOrWhiteSpace. OtpCode is sent without any
+        // check here.
+        if (string.IsNullOrWhiteSpace(NewPin) || NewPin.Length != 4)
         {
-            ErrorMessage = "Your PIN must be at least 4 digits.";
+            ErrorMessage = "Your PIN must be 4 digits.";
             return;
         }
 

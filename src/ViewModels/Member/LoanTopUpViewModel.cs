@@ -36,7 +36,8 @@ public class LoanTopUpViewModel : BaseViewModel
         _brandService = brandService;
 
         // The can-execute check reads IsBusy only when re-evaluated; nothing shown calls
-        // ChangeCanExecute on this command, so the button state may not follow busy changes.
+        // ChangeCanExecute on this command, so the IsBusy guard inside SubmitTopUpAsync is what
+        // stops a second tap from posting another application.
         SubmitTopUpCommand = new Command(async () => await SubmitTopUpAsync(), () => !IsBusy);
         NavigateBackCommand = new Command(async () =>
         {
@@ -255,6 +256,8 @@ public class LoanTopUpViewModel : BaseViewModel
 
     private async Task SubmitTopUpAsync()
     {
+        if (IsBusy) return;
+
         var companyIdStr = await _secureStorage.GetCompanyIdAsync();
         if (string.IsNullOrWhiteSpace(companyIdStr) || !Guid.TryParse(companyIdStr, out _))
         {

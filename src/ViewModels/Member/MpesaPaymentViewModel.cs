@@ -324,14 +324,14 @@ public sealed class MpesaPaymentViewModel : BaseViewModel
 
             var responseBody = resultData?.Data; 
 
-            // Prefers the customer message from the STK push result, falls back to a fixed prompt
-            // text, and if the API reports no success uses its message instead.
-            SuccessMessage =
-                resultData?.Success == true && responseBody is not null
-                    ? string.IsNullOrWhiteSpace(responseBody.CustomerMessage)
-                        ? "M-Pesa prompt has been sent to your phone. Enter your M-Pesa PIN to complete payment."
-                        : responseBody.CustomerMessage
-                    : resultData?.Message ?? "M-Pesa prompt sent.";
+            // Prefers the customer message from the STK push result and falls back to a fixed prompt
+            // text; a body that reports no success, or none at all, is shown as an error.
+            if (resultData?.Success == true && responseBody is not null)
+                SuccessMessage = string.IsNullOrWhiteSpace(responseBody.CustomerMessage)
+                    ? "M-Pesa prompt has been sent to your phone. Enter your M-Pesa PIN to complete payment."
+                    : responseBody.CustomerMessage;
+            else
+                SetError(resultData?.Message ?? "Payment request failed.");
         }
         catch (Exception ex)
         {
@@ -383,11 +383,11 @@ public sealed class MpesaPaymentViewModel : BaseViewModel
             return "254" + digits.Substring(1);
         }
 
-        // Only reached when the digit checks failed, such as a wrong length; the raw text is
-        // returned without the plus and is not re-checked.
-        if (raw.StartsWith("+2547") || raw.StartsWith("+2541"))
+        // Only reached when the digit checks failed, such as a wrong length; a plus form passes
+        // only with the twelve digits the checks above take, so a wrong length is rejected below.
+        if ((raw.StartsWith("+2547") || raw.StartsWith("+2541")) && digits.Length == 12)
         {
-            return raw.TrimStart('+');
+            return digits;
         }
 
         return string.Empty;

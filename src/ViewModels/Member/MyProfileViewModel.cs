@@ -278,7 +278,7 @@ namespace SaccoMobileApp.ViewModels.Member
                     using var image = PlatformImage.FromStream(stream);
                     // Shrinks to fit within 500 by 500 while keeping the aspect ratio; a 2000 by
                     // 1000 photo becomes 500 by 250.
-                    var resizedImage = image.Downsize(500, 500, true);
+                    using var resizedImage = image.Downsize(500, 500, true);
 
                     using var resizedStream = new MemoryStream();
                     // JPEG at quality 0.7 keeps the Base64 payload sent on save small.
@@ -373,8 +373,12 @@ namespace SaccoMobileApp.ViewModels.Member
 
                 await Task.Delay(500);
                 // Reloads the profile from the server so the view shows what was actually stored,
-                // including the photo the server now holds.
+                // including the photo the server now holds. The busy flag is released first, since
+                // LoadProfileAsync skips its load while it is set, and the reload clears the
+                // messages, so the save's message is shown again after it.
+                SetBusy(false);
                 await LoadProfileAsync();
+                SuccessMessage = result?.Message ?? "Profile saved!";
             }
             catch (Exception ex)
             {

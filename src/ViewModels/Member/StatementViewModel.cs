@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -152,8 +153,8 @@ namespace SaccoMobileApp.ViewModels.Member
                 
                 // Dates go out as date-only strings, so the time-of-day part of StartDate and
                 // EndDate is dropped. A start after the end is sent unchanged.
-                string fromDateStr = StartDate.ToString("yyyy-MM-dd");
-                string toDateStr = EndDate.ToString("yyyy-MM-dd");
+                string fromDateStr = StartDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+                string toDateStr = EndDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
 
                 // The account code is escaped because it comes from server data and is placed in
                 // the query string.

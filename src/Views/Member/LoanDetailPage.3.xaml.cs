@@ -100,8 +100,8 @@ namespace SaccoMobileApp.Views.Member
             var statementHeader = new Label { Text = "Statement" };
             statementHeader.SetBinding(VisualElement.IsVisibleProperty, nameof(LoanDetailViewModel.HasLoanStatementData));
 
-            // The statement and the guarantor list share statementSection, so both are hidden when
-            // HasLoanStatementData is false, even if guarantors exist.
+            // The guarantor list stands outside statementSection, so a loan with guarantors but no
+            // statement lines still shows them.
             var statementLines = new CollectionView();
             statementLines.SetBinding(ItemsView.ItemsSourceProperty, nameof(LoanDetailViewModel.LoanStatementLines));
 
@@ -110,7 +110,6 @@ namespace SaccoMobileApp.Views.Member
 
             statementSection.Children.Add(statementHeader);
             statementSection.Children.Add(statementLines);
-            statementSection.Children.Add(guarantors);
 
             var guarantorRestrictionLabel = new Label();
             guarantorRestrictionLabel.SetBinding(Label.TextProperty, nameof(LoanDetailViewModel.GuarantorRestrictionMessage));
@@ -140,6 +139,7 @@ namespace SaccoMobileApp.Views.Member
             root.Children.Add(repaymentSection);
             root.Children.Add(repaymentFooter);
             root.Children.Add(statementSection);
+            root.Children.Add(guarantors);
             root.Children.Add(guarantorRestrictionLabel);
             root.Children.Add(guarantorSection);
             root.Children.Add(bottomErrorLabel);
