@@ -8,7 +8,7 @@ namespace SaccoMobileApp.Views.Member;
 public partial class LoanDetailPage : ContentPage
 {
     // Row of the statement list: description and date, then debit, credit and balance.
-    static object LoadDataTemplate()
+    static object CreateStatementRow()
     {
         // Star widths split the row in the ratio 1.5 : 0.8 : 0.8 : 1 (sum 4.1). The description
         // takes about 37%, debit and credit about 20% each, and the balance about 24%.

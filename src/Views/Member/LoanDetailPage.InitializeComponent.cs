@@ -190,7 +190,7 @@ public partial class LoanDetailPage : global::Microsoft.Maui.Controls.ContentPag
 
 		var statementList = new CollectionView { EmptyView = "No statement lines found for this loan." };
 		statementList.SetBinding(ItemsView.ItemsSourceProperty, new Binding("LoanStatementLines"));
-		statementList.ItemTemplate = new DataTemplate(LoadDataTemplate);
+		statementList.ItemTemplate = new DataTemplate(CreateStatementRow);
 		content.Children.Add(statementList);
 
 		content.Children.Add(CreateSeparator());
