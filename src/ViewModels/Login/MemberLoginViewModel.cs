@@ -37,7 +37,7 @@ namespace SaccoMobileApp.ViewModels.Login
             SubmitPinCommand = new Command(async () => await DoLoginAsync(), () => !IsBusy);
             // Append is allowed only below four digits and while idle; Delete and Clear only when
             // something is entered. The Pin setter re-evaluates all three.
-            AppendPinCommand = new Command<string>(OnAppendPin, (string digit) => Pin.Length < 4 && !IsBusy);
+            AppendPinCommand = new Command<string>(OnAppendPin, (string digit) => Pin.Length < PinMaxLength && !IsBusy);
             DeletePinCommand = new Command(OnDeletePin, () => Pin.Length > 0 && !IsBusy);
             ClearPinCommand = new Command(OnClearPin, () => Pin.Length > 0 && !IsBusy);
             GoToActivateCommand = new Command(async () => await Shell.Current.GoToAsync("activatestep1"), () => !IsBusy);
@@ -142,7 +142,7 @@ namespace SaccoMobileApp.ViewModels.Login
                 (ClearPinCommand as Command)?.ChangeCanExecute();
 
                 // Auto-submit if 4 digits entered
-                if (!string.IsNullOrEmpty(_pin) && _pin.Length == 4)
+                if (!string.IsNullOrEmpty(_pin) && _pin.Length == PinMaxLength)
                 {
                     // Fires on the fourth digit. DoLoginAsync checks IsBusy itself, so a submit
                     // arriving while one is running is dropped.
@@ -172,7 +172,7 @@ namespace SaccoMobileApp.ViewModels.Login
         {
             // Repeats the can-execute limit so Pin never exceeds four characters even if this
             // handler runs anyway.
-            if (Pin.Length < 4)
+            if (Pin.Length < PinMaxLength)
             {
                 Pin += digit;
             }
