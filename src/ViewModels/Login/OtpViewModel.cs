@@ -148,7 +148,7 @@ public class OtpViewModel : System.ComponentModel.INotifyPropertyChanged
             // finish, and the absolute "//" route replaces the navigation stack.
             await _secureStorage.SaveCompanyIdAsync(companyId);
             
-            // Unified: always navigate to same dashboard for members
+            // Every member goes to the same dashboard
             await Shell.Current.GoToAsync("//DashboardPage");
         }
         catch (Exception ex)

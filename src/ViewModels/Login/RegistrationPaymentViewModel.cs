@@ -73,7 +73,7 @@ public class RegistrationPaymentViewModel : BaseViewModel
                 MemberNo = null // indicate registration fee
             };
 
-            // ✅ public endpoint
+            // Public endpoint
             var response = await _apiClient.PostAsync("payments/mpesa/register", request, requiresAuth: false);
 
             // The body is read once as text so it can be parsed, or shown raw if parsing fails.

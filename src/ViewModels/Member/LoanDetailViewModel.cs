@@ -70,7 +70,7 @@ namespace SaccoMobileApp.ViewModels.Member
         private bool _hasLoanStatementData;
         private bool _isGuarantorAdditionAllowed;
         private string _guarantorRestrictionMessage = string.Empty;
-        // --- NEW PROPERTIES for Guarantors ---
+        // --- GUARANTOR PROPERTIES ---
         private string _newGuarantorPhone = string.Empty;
         private decimal _newGuarantorAmount;
         private bool _isGuarantorCheckDone;

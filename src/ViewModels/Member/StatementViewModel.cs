@@ -12,7 +12,7 @@ using Microsoft.Maui.Controls;
 
 namespace SaccoMobileApp.ViewModels.Member
 {
-    // ✅ StatementViewModel - Displays member's transaction statements by contribution account
+    // StatementViewModel - Displays member's transaction statements by contribution account
     public class StatementViewModel : BaseViewModel
     {
         private readonly ApiClient _apiClient;

@@ -24,13 +24,12 @@ public partial class LoanDetailPage : ContentPage
         // failure becomes the member-facing ErrorMessage.
         try 
         {
-            // 1. Initialize payment details
+            // Initialize payment details
             await _vm.InitializePaymentDetailsAsync();
             
-            // 2. Load latest details
+            // Load latest details
             await _vm.LoadLoanDetails();
 
-            // 3. AUTOMATIC SCROLL LOGIC
             // Only scroll if the repayment section was requested
             if (_vm.FocusSection == "repay")
             {

@@ -15,10 +15,6 @@ public partial class MyProfilePage : ContentPage
         _vm = vm;
         BindingContext = _vm;
 
-        // -------------------------------------------------
-        // 1. CONFIGURE TOOLBAR ITEMS
-        // -------------------------------------------------
-
         // Create the "Edit" button (appears when NOT editing)
         _editButton = new ToolbarItem
         {
@@ -36,9 +32,6 @@ public partial class MyProfilePage : ContentPage
         // Bind the Save button to the save command
         _saveButton.SetBinding(MenuItem.CommandProperty, new Binding("SaveProfileCommand"));
 
-        // -------------------------------------------------
-        // 2. LISTEN FOR CHANGES
-        // -------------------------------------------------
         // This switches the toolbar buttons whenever the editing state changes
         _vm.PropertyChanged += VmOnPropertyChanged;
     }
