@@ -16,14 +16,16 @@ namespace SaccoMobileApp.Services;
 public class BrandService : System.ComponentModel.INotifyPropertyChanged
 {
     private readonly ApiClient _apiClient;
+    private readonly SecureStorageService _secureStorage;
     private string _companyName    = "Sacco App";
     private ImageSource? _logoSource;
 
     public event System.ComponentModel.PropertyChangedEventHandler? PropertyChanged;
 
-    public BrandService(ApiClient apiClient)
+    public BrandService(ApiClient apiClient, SecureStorageService secureStorage)
     {
         _apiClient = apiClient;
+        _secureStorage = secureStorage;
     }
 
     public string CompanyName
@@ -84,6 +86,18 @@ public class BrandService : System.ComponentModel.INotifyPropertyChanged
             // Fall back to default branding
             ClearBrand();
         }
+    }
+
+    /// <summary>
+    /// Fetches the stored Sacco's brand only when none is loaded and a company id is stored;
+    /// otherwise does nothing. Pages that can be landed on directly call this.
+    /// </summary>
+    public async Task LoadBrandIfNeededAsync()
+    {
+        if (IsBranded) return;
+        var companyId = await _secureStorage.GetCompanyIdAsync();
+        if (!string.IsNullOrEmpty(companyId))
+            await LoadBrandAsync(companyId);
     }
 
     /// <summary>

@@ -28,15 +28,4 @@ public class CompanyProfileViewModel : BaseViewModel
         JoinCommand = new Command(async () => await Shell.Current.GoToAsync("//RegisterPage"));
         ChangeSaccoCommand = new Command(async () => await Shell.Current.GoToAsync("//IdentifyMemberPage"));
     }
-
-    /// <summary>
-    /// Loads the stored Sacco's brand from the server when none is applied, as the login page does.
-    /// </summary>
-    public async Task LoadBrandIfNeededAsync()
-    {
-        if (BrandService.IsBranded) return;
-        var companyId = await _secureStorage.GetCompanyIdAsync();
-        if (!string.IsNullOrEmpty(companyId))
-            await BrandService.LoadBrandAsync(companyId);
-    }
 }

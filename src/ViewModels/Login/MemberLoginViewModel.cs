@@ -154,17 +154,7 @@ namespace SaccoMobileApp.ViewModels.Login
         private const int PinMaxLength = 4;
 
         // Load brand if landing directly on member login
-        public async Task LoadBrandIfNeeded()
-        {
-            // Fetches the brand only when none is loaded and a company id is stored; otherwise
-            // does nothing.
-            if (!BrandService.IsBranded)
-            {
-                var companyId = await _secureStorage.GetCompanyIdAsync();
-                if (!string.IsNullOrEmpty(companyId))
-                    await BrandService.LoadBrandAsync(companyId);
-            }
-        }
+        public Task LoadBrandIfNeeded() => BrandService.LoadBrandIfNeededAsync();
 
         // --- Handlers ---
 

@@ -18,7 +18,7 @@ public partial class CompanyProfilePage : ContentPage
         base.OnAppearing();
         try
         {
-            await _vm.LoadBrandIfNeededAsync();
+            await _vm.BrandService.LoadBrandIfNeededAsync();
         }
         catch (Exception ex)
         {
