@@ -1,7 +1,9 @@
 using Device;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls;
 using SaccoApi;
+using SaccoMobileApp.Services;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -41,17 +43,33 @@ public sealed class AppFixture : IDisposable
     public string LastCode(string phone) =>
         SmsOutbox.LastCodeFor(phone) ?? throw new InvalidOperationException($"No code was sent to {phone}.");
 
+    /// <summary>Taps the first line of the page that holds the text.</summary>
+    public Task<string?> Tap(string text) => Phone.Do($"tap {Phone.Find(text)}");
+
+    /// <summary>Types into the entry whose placeholder starts with field.</summary>
+    public Task Type(string field, string text) => Phone.Do($"type {Phone.Find($"entry \"{field}")} {text}");
+
+    /// <summary>A value the app keeps in the phone's secure store.</summary>
+    public string? Stored(Func<SecureStorageService, Task<string?>> get) =>
+        Phone.Run(() => get(MauiProgram.Services.GetRequiredService<SecureStorageService>()).Result);
+
+    /// <summary>The first page with the phone number typed and Continue tapped.</summary>
+    public async Task ContinueWith(string phone)
+    {
+        await Phone.Do("go //IdentifyMemberPage");
+        await Type("Phone number", phone);
+        await Tap("button \"Continue\"");
+    }
+
     /// <summary>From the first page, as a member would: phone number, their Sacco, Log in, the PIN; ends on the OTP page.</summary>
     public async Task GoToOtpPageAsync(string phone = "0712345678", string pin = "1234", string sacco = "Umoja Sacco")
     {
-        await Phone.Do("go //IdentifyMemberPage");
-        await Phone.Do($"type {Phone.Find("entry \"Phone number")} {phone}");
-        await Phone.Do($"tap {Phone.Find("Continue")}");
+        await ContinueWith(phone);
         if (Phone.CurrentPage is not Views.Company.CompanyProfilePage)
-            await Phone.Do($"tap {Phone.Find(sacco)}");
-        await Phone.Do($"tap {Phone.Find("Log in")}");
+            await Tap(sacco);
+        await Tap("Log in");
         foreach (var digit in pin)
-            await Phone.Do($"tap {Phone.Find($"button \"{digit}\"")}");
+            await Tap($"button \"{digit}\"");
     }
 
     /// <summary>Logs the member in: to the OTP page, then the code arrives by SMS; ends on the dashboard.</summary>

@@ -1,8 +1,6 @@
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
-using Microsoft.Extensions.DependencyInjection;
 using SaccoApi;
-using SaccoMobileApp.Services;
 using SaccoMobileApp.Views.Company;
 using SaccoMobileApp.Views.Login;
 using SaccoMobileApp.Views.Member;
@@ -14,23 +12,15 @@ namespace SaccoMobileApp.Tests;
 [Collection("App")]
 public class LoginTests(AppFixture app)
 {
-    private Task<string?> Tap(string text) => app.Phone.Do($"tap {app.Phone.Find(text)}");
-
-    private Task Type(string field, string text) => app.Phone.Do($"type {app.Phone.Find($"entry \"{field}")} {text}");
 
     /// <summary>From the first page to the login page of the phone's only Sacco.</summary>
     private async Task OpenLoginPage(string phone)
     {
-        await app.Phone.Do("go //IdentifyMemberPage");
-        await Type("Phone number", phone);
-        await Tap("button \"Continue\"");
-        await Tap("button \"Log in\"");
+        await app.ContinueWith(phone);
+        await app.Tap("button \"Log in\"");
     }
 
     private sealed record Profile(string MemberNo);
-
-    private string? Stored(Func<SecureStorageService, Task<string?>> get) =>
-        app.Phone.Run(() => get(MauiProgram.Services.GetRequiredService<SecureStorageService>()).Result);
 
     [Fact]
     public async Task LogIn_PinThenSmsCode_OpensTheDashboardTabWithTokenAndMemberNoSaved()
@@ -42,10 +32,10 @@ public class LoginTests(AppFixture app)
 
         Assert.IsType<DashboardPage>(app.Phone.CurrentPage);
         app.Phone.Find("Member No: T010");
-        Assert.Equal("T010", Stored(s => s.GetMemberNoAsync()));
+        Assert.Equal("T010", app.Stored(s => s.GetMemberNoAsync()));
         // The saved token is the server's own: it opens Jane's Tujenge profile.
         using var http = new HttpClient();
-        http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Stored(s => s.GetTokenAsync()));
+        http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", app.Stored(s => s.GetTokenAsync()));
         var profile = await http.GetFromJsonAsync<Profile>(SaccoServer.ApiBase(app.Server) + "member-app/profile");
         Assert.Equal("T010", profile!.MemberNo);
     }
@@ -79,29 +69,29 @@ public class LoginTests(AppFixture app)
     public async Task Activate_MemberAndIdThenCodeAndNewPin_TheNewPinLogsIn()
     {
         await OpenLoginPage("0744000333");
-        await Tap("button \"Activate account\"");
-        await Type("Member No", "M004");
-        await Type("ID No", "26789012");
-        await Tap("button \"Verify\"");
+        await app.Tap("button \"Activate account\"");
+        await app.Type("Member No", "M004");
+        await app.Type("ID No", "26789012");
+        await app.Tap("button \"Verify\"");
         Assert.IsType<ActivateStep2Page>(app.Phone.CurrentPage);
         app.Phone.Find("Member No: M004");
 
         // Mismatched PINs are refused before any call: the code is still good afterwards.
-        await Type("Verification Code", app.LastCode("0744000333"));
-        await Type("New PIN", "5678");
-        await Type("Confirm New PIN", "5679");
-        await Tap("button \"Activate\"");
+        await app.Type("Verification Code", app.LastCode("0744000333"));
+        await app.Type("New PIN", "5678");
+        await app.Type("Confirm New PIN", "5679");
+        await app.Tap("button \"Activate\"");
         app.Phone.Find("Your new PINs do not match.");
 
         // The login keypad takes four digits, so a longer PIN is refused too.
-        await Type("New PIN", "56789");
-        await Type("Confirm New PIN", "56789");
-        await Tap("button \"Activate\"");
+        await app.Type("New PIN", "56789");
+        await app.Type("Confirm New PIN", "56789");
+        await app.Tap("button \"Activate\"");
         app.Phone.Find("Your PIN must be 4 digits.");
 
-        await Type("New PIN", "5678");
-        await Type("Confirm New PIN", "5678");
-        await Tap("button \"Activate\"");
+        await app.Type("New PIN", "5678");
+        await app.Type("Confirm New PIN", "5678");
+        await app.Tap("button \"Activate\"");
         app.Phone.Find("Account activated successfully!");
         await app.Phone.Do("wait 3");
         Assert.IsType<CompanyProfilePage>(app.Phone.CurrentPage);
@@ -114,19 +104,19 @@ public class LoginTests(AppFixture app)
     public async Task ResetPin_CodeToTheStoredPhoneThenNewPin_TheNewPinLogsIn()
     {
         await OpenLoginPage("0755000444");
-        await Tap("button \"Forgot PIN?\"");
+        await app.Tap("button \"Forgot PIN?\"");
         app.Phone.Find("registered phone number: 0755000444");
-        await Tap("button \"Send code\"");
+        await app.Tap("button \"Send code\"");
 
         Assert.IsType<PinResetStep2Page>(app.Phone.CurrentPage);
-        await Type("Verification Code", app.LastCode("0755000444"));
-        await Type("New PIN", "55555");
-        await Type("Confirm New PIN", "55555");
-        await Tap("button \"Reset PIN\"");
+        await app.Type("Verification Code", app.LastCode("0755000444"));
+        await app.Type("New PIN", "55555");
+        await app.Type("Confirm New PIN", "55555");
+        await app.Tap("button \"Reset PIN\"");
         app.Phone.Find("Your PIN must be 4 digits.");
-        await Type("New PIN", "5555");
-        await Type("Confirm New PIN", "5555");
-        await Tap("button \"Reset PIN\"");
+        await app.Type("New PIN", "5555");
+        await app.Type("Confirm New PIN", "5555");
+        await app.Tap("button \"Reset PIN\"");
         app.Phone.Find("Your PIN has been reset!");
         await app.Phone.Do("wait 3");
         Assert.IsType<CompanyProfilePage>(app.Phone.CurrentPage);
@@ -139,25 +129,25 @@ public class LoginTests(AppFixture app)
     public async Task Join_FormThenFeePage_PayNowIsAcceptedAndPayLaterReturnsToWelcome()
     {
         await app.Phone.Do("go //IdentifyMemberPage");
-        await Type("Phone number", "0768000555");
-        await Tap("button \"Continue\"");
-        await Tap("item: Umoja Sacco");
-        await Tap("button \"Join\"");
+        await app.Type("Phone number", "0768000555");
+        await app.Tap("button \"Continue\"");
+        await app.Tap("item: Umoja Sacco");
+        await app.Tap("button \"Join\"");
 
         Assert.IsType<RegisterPage>(app.Phone.CurrentPage);
-        await Type("Enter first name", "Grace");
-        await Type("Enter last name", "Muthoni");
-        await Type("Enter national ID", "31234567");
+        await app.Type("Enter first name", "Grace");
+        await app.Type("Enter last name", "Muthoni");
+        await app.Type("Enter national ID", "31234567");
         app.Phone.Find("button \"Submit Application\" (disabled)");
-        await Type("e.g 0712345678", "0768000555");
-        Assert.Null(await Tap("button \"Submit Application\""));
+        await app.Type("e.g 0712345678", "0768000555");
+        Assert.Null(await app.Tap("button \"Submit Application\""));
 
         Assert.IsType<RegistrationPaymentPage>(app.Phone.CurrentPage);
         app.Phone.Find("1,000.00 KES");
-        await Tap("button \"Pay Now\"");
+        await app.Tap("button \"Pay Now\"");
         app.Phone.Find("M-Pesa prompt sent.");
 
-        await Tap("button \"Pay Later\"");
+        await app.Tap("button \"Pay Later\"");
         Assert.IsType<CompanyProfilePage>(app.Phone.CurrentPage);
         app.Phone.Find("Welcome to Umoja Sacco");
     }

@@ -18,9 +18,6 @@ namespace SaccoMobileApp.Tests;
 [Collection("App")]
 public class MemberAccountTests(AppFixture app)
 {
-    private Task<string?> Tap(string text) => app.Phone.Do($"tap {app.Phone.Find(text)}");
-
-    private Task Type(string field, string text) => app.Phone.Do($"type {app.Phone.Find($"entry \"{field}")} {text}");
 
     /// <summary>The element on the line after the label, e.g. the entry under "Email".</summary>
     private Task After(string label, string verb, string value) => app.Phone.Do($"{verb} {app.Phone.Find(label) + 1} {value}");
@@ -29,10 +26,10 @@ public class MemberAccountTests(AppFixture app)
     private async Task LoadSavingsStatement()
     {
         await app.LogInAsync();
-        await Tap("button \"Statement\"");
+        await app.Tap("button \"Statement\"");
         await app.Phone.Do($"pick {app.Phone.Find("picker \"Select account\"")} 0");
         await After("From", "date", $"{DateTime.Today.AddMonths(-2).AddDays(-7):yyyy-MM-dd}");
-        Assert.Null(await Tap("button \"Load\""));
+        Assert.Null(await app.Tap("button \"Load\""));
     }
 
     [Fact]
@@ -55,7 +52,7 @@ public class MemberAccountTests(AppFixture app)
         await LoadSavingsStatement();
 
         await After("From", "date", $"{DateTime.Today.AddDays(1):yyyy-MM-dd}");
-        await Tap("button \"Load\"");
+        await app.Tap("button \"Load\"");
 
         app.Phone.Find("API Error: BadRequest");
         var page = app.Phone.Show();
@@ -67,20 +64,20 @@ public class MemberAccountTests(AppFixture app)
     public async Task MpesaDeposit_AccountAmountAndStoredPhone_ShowsThePromptMessage()
     {
         await app.LogInAsync();
-        await Tap("button \"Pay by M-Pesa\"");
+        await app.Tap("button \"Pay by M-Pesa\"");
 
         // Account 004 (Deposits) is left out of this page.
         app.Phone.Find("picker \"Select account\": Savings  [0 Savings, 1 Share Capital]");
         app.Phone.Find("entry \"Phone number\": 0712345678");
-        await Type("Amount", "500");
+        await app.Type("Amount", "500");
 
         // A plus number of the wrong length is the app's to refuse, before any request.
-        await Type("Phone number", "+25471234");
-        await Tap("button \"Pay\"");
+        await app.Type("Phone number", "+25471234");
+        await app.Tap("button \"Pay\"");
         app.Phone.Find("Enter a valid Safaricom M-Pesa number.");
 
-        await Type("Phone number", "0712345678");
-        Assert.Null(await Tap("button \"Pay\""));
+        await app.Type("Phone number", "0712345678");
+        Assert.Null(await app.Tap("button \"Pay\""));
 
         app.Phone.Find("Success. Request accepted for processing");
     }
@@ -89,17 +86,17 @@ public class MemberAccountTests(AppFixture app)
     public async Task MpesaDeposit_ForAnotherMember_SendsTheirMemberNo()
     {
         await app.LogInAsync();
-        await Tap("button \"Pay by M-Pesa\"");
-        await Type("Amount", "500");
+        await app.Tap("button \"Pay by M-Pesa\"");
+        await app.Type("Amount", "500");
 
-        await Tap("switch off");
+        await app.Tap("switch off");
         app.Phone.Find("button \"Pay\" (disabled)");
-        await Type("Member no", "M009");
-        await Tap("button \"Pay\"");
+        await app.Type("Member no", "M009");
+        await app.Tap("button \"Pay\"");
         app.Phone.Find("M009 is not a member of Umoja Sacco.");
 
-        await Type("Member no", "M003");
-        await Tap("button \"Pay\"");
+        await app.Type("Member no", "M003");
+        await app.Tap("button \"Pay\"");
         app.Phone.Find("Success. Request accepted for processing");
         Assert.DoesNotContain("M009 is not", app.Phone.Show());
     }
@@ -110,7 +107,7 @@ public class MemberAccountTests(AppFixture app)
         await app.LogInAsync();
         await app.Phone.Do("go //MyProfilePage");
         app.Phone.Find("Jane Wanjiku");
-        await Tap("toolbar \"Edit\"");
+        await app.Tap("toolbar \"Edit\"");
 
         await After("ID Number", "type", "23456700");
         await After("Email", "type", "jane.w@example.org");
@@ -124,7 +121,7 @@ public class MemberAccountTests(AppFixture app)
             (await http.PostAsJsonAsync(SaccoServer.ApiBase(app.Server) + "member-app/profile/update",
                 new { IdNo = "23456789", PhotoBase64 = "AAAA" })).EnsureSuccessStatusCode();
         }
-        await Tap("button \"Save Profile\"");
+        await app.Tap("button \"Save Profile\"");
         await app.Phone.Do("wait 1");
         app.Phone.Find("Profile updated.");
         Assert.IsType<StreamImageSource>(app.Phone.Run(() => ((MyProfileViewModel)app.Phone.CurrentPage!.BindingContext).PhotoSource));
@@ -136,9 +133,9 @@ public class MemberAccountTests(AppFixture app)
             Assert.Contains(saved, page);
 
         // Puts her ID number back: other jobs (activation, joining) check it.
-        await Tap("toolbar \"Edit\"");
+        await app.Tap("toolbar \"Edit\"");
         await After("ID Number", "type", "23456789");
-        await Tap("button \"Save Profile\"");
+        await app.Tap("button \"Save Profile\"");
         app.Phone.Find("Profile updated.");
     }
 
@@ -147,10 +144,10 @@ public class MemberAccountTests(AppFixture app)
     {
         await app.LogInAsync();
         await app.Phone.Do("go //MyProfilePage");
-        await Tap("toolbar \"Edit\"");
+        await app.Tap("toolbar \"Edit\"");
 
         await After("ID Number", "type", "24567890");
-        await Tap("button \"Save Profile\"");
+        await app.Tap("button \"Save Profile\"");
 
         app.Phone.Find("Another member already has this ID number.");
         app.Phone.Find("entry: 24567890");
@@ -163,7 +160,7 @@ public class MemberAccountTests(AppFixture app)
         await app.LogInAsync();
         await app.Phone.Do("go //MyProfilePage");
 
-        await Tap("button \"Log Out\"");
+        await app.Tap("button \"Log Out\"");
 
         Assert.IsType<IdentifyMemberPage>(app.Phone.CurrentPage);
         var storage = MauiProgram.Services.GetRequiredService<SecureStorageService>();

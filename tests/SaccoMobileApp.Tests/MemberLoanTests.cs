@@ -14,16 +14,12 @@ public class MemberLoanTests(AppFixture app)
     private const string DevLoan = "Development Loan | Disbursed";      // 101: balance 90,000
     private const string PendingLoan = "PendingGuarantors | Amount: 30,000.00"; // 102
 
-    private Task<string?> Tap(string text) => app.Phone.Do($"tap {app.Phone.Find(text)}");
-
-    private Task Type(string field, string text) => app.Phone.Do($"type {app.Phone.Find($"entry \"{field}")} {text}");
-
     /// <summary>Logs Jane in and opens the loan whose line in My Loans contains the text.</summary>
     private async Task OpenLoan(string line)
     {
         await app.LogInAsync();
         await app.Phone.Do("go //MyLoansPage");
-        await Tap(line);
+        await app.Tap(line);
         Assert.IsType<LoanDetailPage>(app.Phone.CurrentPage);
     }
 
@@ -35,7 +31,7 @@ public class MemberLoanTests(AppFixture app)
         app.Phone.Find("item: Development Loan | Disbursed | Amount: 150,000.00 | Balance: 90,000.00");
         app.Phone.Find("item: Emergency Loan | Cleared | Amount: 20,000.00");
 
-        await Tap(DevLoan);
+        await app.Tap(DevLoan);
 
         Assert.IsType<LoanDetailPage>(app.Phone.CurrentPage);
         app.Phone.Find("KES 150,000.00");
@@ -63,8 +59,8 @@ public class MemberLoanTests(AppFixture app)
         await OpenLoan(DevLoan);
         app.Phone.Find("entry \"e.g 0712345678\": 0712345678");
 
-        await Type("Enter amount to pay", "5000");
-        Assert.Null(await Tap("button \"Pay Loan\""));
+        await app.Type("Enter amount to pay", "5000");
+        Assert.Null(await app.Tap("button \"Pay Loan\""));
 
         app.Phone.Find("STK Push for KES 5,000.00 sent to 0712345678. Please enter your PIN");
         app.Phone.Find("button \"Pay Loan\" (disabled)");
@@ -75,8 +71,8 @@ public class MemberLoanTests(AppFixture app)
     {
         await OpenLoan(DevLoan);
 
-        await Type("Enter amount to pay", "95000");
-        await Tap("button \"Pay Loan\"");
+        await app.Type("Enter amount to pay", "95000");
+        await app.Tap("button \"Pay Loan\"");
 
         app.Phone.Find("The amount exceeds the loan balance of 90,000.00.");
         Assert.DoesNotContain("STK Push for", app.Phone.Show());
@@ -87,13 +83,13 @@ public class MemberLoanTests(AppFixture app)
     {
         await OpenLoan(PendingLoan);
 
-        await Type("Guarantor Phone", "0733000222");
-        await Tap("button \"Check Eligibility\"");
+        await app.Type("Guarantor Phone", "0733000222");
+        await app.Tap("button \"Check Eligibility\"");
         app.Phone.Find("Mary Akinyi (M003) is eligible to guarantee up to 30,000.00 KES.");
-        await Type("Guarantor Amount", "20000");
-        await Tap("button \"Add Guarantor To List\"");
+        await app.Type("Guarantor Amount", "20000");
+        await app.Tap("button \"Add Guarantor To List\"");
         app.Phone.Find("item: Add M003 for KES 20,000.00");
-        await Tap("button \"Submit All Guarantors\"");
+        await app.Tap("button \"Submit All Guarantors\"");
 
         app.Phone.Find("1 guarantor(s) added.");
         app.Phone.Find("item: Mary Akinyi | Pending | Member No: M003 | Amount: KES 20,000.00");
@@ -105,17 +101,17 @@ public class MemberLoanTests(AppFixture app)
     {
         await OpenLoan(PendingLoan);
 
-        await Type("Guarantor Phone", "0799999999");
-        await Tap("button \"Check Eligibility\"");
+        await app.Type("Guarantor Phone", "0799999999");
+        await app.Tap("button \"Check Eligibility\"");
         app.Phone.Find("No member of Umoja Sacco has this phone number.");
         app.Phone.Find("button \"Add Guarantor To List\" (disabled)");
 
         // Peter has 80,000 in deposits, 40,000 of them guaranteeing loan 101.
-        await Type("Guarantor Phone", "0722000111");
-        await Tap("button \"Check Eligibility\"");
+        await app.Type("Guarantor Phone", "0722000111");
+        await app.Tap("button \"Check Eligibility\"");
         app.Phone.Find("Peter Otieno (M002) is eligible to guarantee up to 40,000.00 KES.");
-        await Type("Guarantor Amount", "40001");
-        await Tap("button \"Add Guarantor To List\"");
+        await app.Type("Guarantor Amount", "40001");
+        await app.Tap("button \"Add Guarantor To List\"");
 
         app.Phone.Find("Amount cannot exceed 40,000.00 KES.");
         Assert.DoesNotContain("item: Add M002", app.Phone.Show());
@@ -126,16 +122,16 @@ public class MemberLoanTests(AppFixture app)
     public async Task TopUp_NewTotalAndPeriod_SubmitsAndListsTheNewApplication()
     {
         await OpenLoan(DevLoan);
-        await Tap("button \"Top-Up This Loan\"");
+        await app.Tap("button \"Top-Up This Loan\"");
 
         Assert.IsType<LoanTopUpPage>(app.Phone.CurrentPage);
         app.Phone.Find("Topping up DEV");
         app.Phone.Find("Current balance: KES 90,000.00");
         app.Phone.Find("Maximum eligible: KES 240,000.00");
-        await Type("New total amount", "123000");
+        await app.Type("New total amount", "123000");
         app.Phone.Find("This will give you 33,000.00 KES in cash.");
-        await Type("Repayment period", "24");
-        await Tap("button \"Submit\"");
+        await app.Type("Repayment period", "24");
+        await app.Tap("button \"Submit\"");
 
         app.Phone.Find("Top-up application received: 33,000.00 after clearing the balance of 90,000.00.");
         await app.Phone.Do("wait 3");
@@ -147,11 +143,11 @@ public class MemberLoanTests(AppFixture app)
     public async Task TopUp_TotalOverTheMaximum_IsRefused()
     {
         await OpenLoan(DevLoan);
-        await Tap("button \"Top-Up This Loan\"");
+        await app.Tap("button \"Top-Up This Loan\"");
 
-        await Type("New total amount", "240001");
+        await app.Type("New total amount", "240001");
         app.Phone.Find("Amount exceeds maximum of 240,000.00 KES.");
-        await Tap("button \"Submit\"");
+        await app.Tap("button \"Submit\"");
 
         app.Phone.Find("New amount cannot exceed the maximum eligible of 240,000.00.");
         await app.Phone.Do("wait 3");
@@ -162,16 +158,16 @@ public class MemberLoanTests(AppFixture app)
     public async Task ApplyLoan_ProductAmountAndPeriod_NewLoanShowsAsPendingGuarantors()
     {
         await app.LogInAsync();
-        await Tap("button \"Apply for a Loan\"");
+        await app.Tap("button \"Apply for a Loan\"");
         Assert.IsType<ApplyLoanPage>(app.Phone.CurrentPage);
 
         await app.Phone.Do($"pick {app.Phone.Find("picker \"Select loan product\"")} 1");
         app.Phone.Find("Emergency Loan  [");
         // Jane's 80,000 deposits x 2, less the 90,000 she owes on her Development Loan.
         app.Phone.Find("Maximum eligible: KES 70,000.00");
-        await Type("Amount", "23000");
-        await Type("Repayment period", "6");
-        await Tap("button \"Submit Application\"");
+        await app.Type("Amount", "23000");
+        await app.Type("Repayment period", "6");
+        await app.Tap("button \"Submit Application\"");
 
         app.Phone.Find("Loan application received.");
         await app.Phone.Do("wait 3");
@@ -184,16 +180,16 @@ public class MemberLoanTests(AppFixture app)
     public async Task ApplyLoan_OverTheProductsAmountOrPeriod_IsRefused()
     {
         await app.LogInAsync();
-        await Tap("button \"Apply for a Loan\"");
+        await app.Tap("button \"Apply for a Loan\"");
         await app.Phone.Do($"pick {app.Phone.Find("picker \"Select loan product\"")} 1");
 
-        await Type("Amount", "70001");
-        await Tap("button \"Submit Application\"");
+        await app.Type("Amount", "70001");
+        await app.Tap("button \"Submit Application\"");
         app.Phone.Find("Amount cannot exceed the maximum eligible of 70,000.00.");
 
-        await Type("Amount", "20000");
-        await Type("Repayment period", "13");
-        await Tap("button \"Submit Application\"");
+        await app.Type("Amount", "20000");
+        await app.Type("Repayment period", "13");
+        await app.Tap("button \"Submit Application\"");
         app.Phone.Find("Period must be between 1 and 12 months.");
         Assert.IsType<ApplyLoanPage>(app.Phone.CurrentPage);
     }
